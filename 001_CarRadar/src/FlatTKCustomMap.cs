@@ -1,0 +1,11 @@
+using TK.CustomMap;
+
+namespace CarRadar
+{
+    public class FlatTKCustomMap:TKCustomMap
+    {
+        public FlatTKCustomMap()
+        {
+        }
+    }
+}
