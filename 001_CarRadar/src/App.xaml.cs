@@ -1,4 +1,5 @@
 using Plugin.Settings;
+using Prism.Ioc;
 using Prism.Unity;
 using System;
 using System.Net.Http;
@@ -11,6 +12,13 @@ using System.Net;
 using System.Net.Security;
 using System.IO;
 using System.Security.Cryptography.X509Certificates;
+using Care.Mobile.Service;
+using CarRadar.Services;
+using CarRadar.ViewModels;
+using CarRadar.Views;
+using Xamarin.Forms.Xaml;
+
+[assembly: XamlCompilation(XamlCompilationOptions.Compile)]
 
 namespace CarRadar
 {
@@ -27,7 +35,7 @@ namespace CarRadar
 
 		public static MobileServiceClient MobileServiceClient { get; } =
 			new MobileServiceClient(
-				"https://rest-api.example/",
+				Environment.GetEnvironmentVariable("CARRADAR_API_URL") ?? "https://rest-api.example/",
 				new ApiHttpHandler());
 
 		public static string DeviceId { get; private set; }
@@ -91,6 +99,18 @@ namespace CarRadar
 				Crashes.TrackError(ex);
 			}
         }
+
+		protected override void RegisterTypes(IContainerRegistry containerRegistry)
+		{
+			containerRegistry.RegisterForNavigation<NavigationPage>();
+			containerRegistry.RegisterForNavigation<MainPage, MainPageViewModel>();
+			containerRegistry.RegisterForNavigation<InfoPage, InfoPageViewModel>();
+
+			containerRegistry.Register<IRadarSettingsService, RadarSettingsSettings>();
+			containerRegistry.Register<IRestService, RestService>();
+			containerRegistry.RegisterSingleton<ILocationService, LocationService>();
+			containerRegistry.Register<IFileService, FileService>();
+		}
 
 		protected override void OnSleep()
 		{

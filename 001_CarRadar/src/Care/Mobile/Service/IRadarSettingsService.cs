@@ -1,0 +1,9 @@
+namespace Care.Mobile.Service
+{
+    public interface IRadarSettingsService
+    {
+        long Distance { get; set; }
+
+        int SubscriptionTime { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+using Xamarin.Forms;
+
+namespace CarRadar.Controls
+{
+    public class CustomEditor : Editor
+    {
+    }
+}

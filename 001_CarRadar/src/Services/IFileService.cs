@@ -1,0 +1,7 @@
+namespace CarRadar.Services
+{
+    public interface IFileService
+    {
+        bool ImageExsist(string name);
+    }
+}

@@ -1,0 +1,9 @@
+using System.Collections.ObjectModel;
+
+namespace CarRadar.ViewModels.Base
+{
+    public interface IAlertable
+    {
+        ObservableCollection<string> Alerts { get; }
+    }
+}

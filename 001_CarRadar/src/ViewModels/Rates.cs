@@ -1,0 +1,6 @@
+namespace CarRadar.ViewModels
+{
+    public enum Rates
+    {
+    }
+}

@@ -1,0 +1,32 @@
+using System.Linq;
+using System.Threading.Tasks;
+using CarRadar.Views;
+using Plugin.Permissions;
+using Plugin.Permissions.Abstractions;
+using Syncfusion.ListView.XForms;
+using TK.CustomMap;
+using Xunit;
+
+namespace CarRadar.Tests
+{
+    [Collection("App")]
+    public class StartTests
+    {
+        [Fact]
+        public async Task AppShowsCarsAndVendorsInRangeAfterAskingForLocation()
+        {
+            CrossPermissions.Current.Granted.Clear();
+            var mark = Backend.Mark();
+            using (var booted = await Booted.Start())
+            {
+                Assert.IsType<MainPage>(booted.Navigation.CurrentPage);
+                Assert.Contains(Permission.Location, CrossPermissions.Current.Granted);
+                var pins = booted.Phone.Run(() => booted.Find<FlatTKCustomMap>("Map").Pins.Cast<TKCustomMapPin>().Select(p => p.ID).ToList());
+                Assert.Equal(new[] { "DW 1001A", "DW 1002A", "DW 2001V", "DW 3001P", "SC 0001" }, pins.OrderBy(p => p));
+                var vendors = booted.Phone.Run(() => booted.Find<SfListView>("VendorList").Children.Count);
+                Assert.Equal(4, vendors);
+                Assert.DoesNotContain("Crashes.TrackError", Backend.Printed(mark));
+            }
+        }
+    }
+}
