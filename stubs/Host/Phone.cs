@@ -41,6 +41,7 @@ namespace CarRadar.Host
             var phone = new Phone();
             CrossGeolocator.Geolocator.Position = position;
             Device.PlatformServices = new PlatformServices(phone);
+            Ticker.SetDefault(new PhoneTicker(phone));
             DependencyService.Register<ISystemResourcesProvider, SystemResources>();
             phone.App = phone.Run(() => new App());
             App.SetDeviceId(App.MobileServiceClient.InstallationId);

@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Http;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
@@ -65,7 +67,7 @@ namespace CarRadar.Tests
     }
 
     /// <summary>
-    /// The app booted through the phone stand-in at 51.107, 17.038, its main page loaded.
+    /// The app booted through the phone stand-in at 51.107, 17.038 (or with no fix), its main page loaded.
     /// </summary>
     public sealed class Booted : IDisposable
     {
@@ -73,10 +75,15 @@ namespace CarRadar.Tests
 
         private Booted(Phone phone) => Phone = phone;
 
-        public static async Task<Booted> Start(bool keepSettings = false)
+        public static async Task<Booted> Start(bool restart = false, bool fix = true)
         {
-            if (!keepSettings) File.Delete(Path.Combine(AppContext.BaseDirectory, "settings.json"));
-            var booted = new Booted(Phone.Start(new Position(51.107, 17.038)));
+            if (!restart)
+            {
+                File.Delete(Path.Combine(AppContext.BaseDirectory, "settings.json"));
+                await App.MobileServiceClient.InvokeApiAsync<object>("Subscription", HttpMethod.Delete,
+                    new Dictionary<string, string> { { "deviceId", App.MobileServiceClient.InstallationId } });
+            }
+            var booted = new Booted(Phone.Start(fix ? new Position(51.107, 17.038) : null));
             await booted.Until(() => booted.Page?.BindingContext is MainPageViewModel vm && vm.Vendors.Any() && !vm.IsLoading);
             return booted;
         }
@@ -95,6 +102,9 @@ namespace CarRadar.Tests
             ((IButtonController)button).SendClicked();
             return 0;
         });
+
+        public bool Alerted(string text) => Phone.Run(() =>
+            Find<Grid>("AlertsGrid").Children.OfType<Grid>().Any(g => ((Label)g.Children[0]).Text == text));
 
         public async Task Until(Func<bool> condition, int seconds = 10)
         {

@@ -28,5 +28,16 @@ namespace CarRadar.Tests
                 Assert.DoesNotContain("Crashes.TrackError", Backend.Printed(mark));
             }
         }
+
+        [Fact]
+        public async Task WithoutALocationFixTheAppSearchesAroundItsDefaultPosition()
+        {
+            using (var booted = await Booted.Start(fix: false))
+            {
+                Assert.Equal(5, booted.Phone.Run(() => booted.Vm.Pins.Count));
+                var center = booted.Phone.Run(() => booted.Vm.DistanceCircle.Center);
+                Assert.Equal((51.107, 17.038), (center.Latitude, center.Longitude));
+            }
+        }
     }
 }
