@@ -74,11 +74,6 @@ namespace Plugin.Permissions.Abstractions
         Location,
         LocationWhenInUse
     }
-
-    public enum PermissionStatus
-    {
-        Granted
-    }
 }
 
 namespace Plugin.Permissions
@@ -92,15 +87,10 @@ namespace Plugin.Permissions
         /// <summary>
         /// The user answers Allow to every permission asked for.
         /// </summary>
-        public Task<Dictionary<Permission, PermissionStatus>> RequestPermissionsAsync(params Permission[] permissions)
+        public Task RequestPermissionsAsync(params Permission[] permissions)
         {
-            var answers = new Dictionary<Permission, PermissionStatus>();
-            foreach (var permission in permissions)
-            {
-                Granted.Add(permission);
-                answers[permission] = PermissionStatus.Granted;
-            }
-            return Task.FromResult(answers);
+            Granted.UnionWith(permissions);
+            return Task.CompletedTask;
         }
     }
 }

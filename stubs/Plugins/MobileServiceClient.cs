@@ -63,7 +63,7 @@ namespace Microsoft.WindowsAzure.MobileServices
             {
                 var content = await response.Content.ReadAsStringAsync();
                 if (!response.IsSuccessStatusCode)
-                    throw new MobileServiceInvalidOperationException($"{method} api/{apiName}: {(int)response.StatusCode} {content}", response);
+                    throw new MobileServiceInvalidOperationException($"{method} api/{apiName}: {(int)response.StatusCode} {content}");
                 return string.IsNullOrWhiteSpace(content) ? default : JsonConvert.DeserializeObject<U>(content);
             }
         }
@@ -71,9 +71,8 @@ namespace Microsoft.WindowsAzure.MobileServices
 
     public class MobileServiceInvalidOperationException : InvalidOperationException
     {
-        public MobileServiceInvalidOperationException(string message, HttpResponseMessage response) : base(message) =>
-            Response = response;
-
-        public HttpResponseMessage Response { get; }
+        public MobileServiceInvalidOperationException(string message) : base(message)
+        {
+        }
     }
 }
