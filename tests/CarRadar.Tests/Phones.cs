@@ -40,9 +40,9 @@ namespace CarRadar.Tests
             System.Console.SetOut(Synchronized);
         }
 
-        public static string Printed(int from) { lock (Console) return Console.ToString().Substring(from); }
+        public static string Printed(int from) { lock (Synchronized) return Console.ToString().Substring(from); }
 
-        public static int Mark() { lock (Console) return Console.GetStringBuilder().Length; }
+        public static int Mark() { lock (Synchronized) return Console.GetStringBuilder().Length; }
 
         public async Task StartServer()
         {
