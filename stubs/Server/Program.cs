@@ -30,7 +30,6 @@ namespace CarRadar.Server
                 File.ReadAllText(app.Configuration["data"] ?? Path.Combine(AppContext.BaseDirectory, "data.json")),
                 new JsonSerializerOptions(JsonSerializerDefaults.Web));
             var subscriptions = new ConcurrentDictionary<Guid, (SubscriptionRequest Request, DateTime StartTime)>();
-            var feedback = new ConcurrentQueue<FeedbackRequest>();
 
             List<Car> CarsInRange(double lat, double lon) =>
                 data.Cars.Where(c => Meters(lat, lon, c.Coordinate.Latitude, c.Coordinate.Longitude) <= RadiusMeters).ToList();
@@ -79,7 +78,6 @@ namespace CarRadar.Server
 
             app.MapPost("/api/Feedback", (FeedbackRequest request) =>
             {
-                feedback.Enqueue(request);
                 Console.WriteLine($"Feedback from {request.Email}: {request.Content}");
                 return Results.Ok();
             });
