@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using CarRadar.Behaviors;
 using CarRadar.ViewModels.ChildViewModels;
 using Plugin.Connectivity;
 using Syncfusion.ListView.XForms;
@@ -133,6 +134,17 @@ namespace CarRadar.Tests
 
                 await booted.Until(() => !booted.Vm.Alerts.Any() && !grid.Children.Any());
                 Assert.Equal(new[] { "first", "second" }, shown);
+
+                var early = booted.Phone.Run(() =>
+                {
+                    var alreadyBound = new Grid { BindingContext = booted.Vm };
+                    var behavior = new AlertBehavior();
+                    alreadyBound.Behaviors.Add(behavior);
+                    booted.Vm.Alerts.Add("third");
+                    alreadyBound.Behaviors.Remove(behavior);
+                    return alreadyBound.Children.Count;
+                });
+                Assert.Equal(1, early);
             }
         }
 

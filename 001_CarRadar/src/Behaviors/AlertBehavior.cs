@@ -26,16 +26,15 @@ namespace CarRadar.Behaviors
         }
 
         /// <summary>
-        /// The Alerts collection is hooked only once the binding context becomes an IAlertable.
+        /// The Alerts collection is hooked at once when the binding context already is an
+        /// IAlertable, and again whenever the binding context changes to one.
         /// </summary>
         protected override void OnAttachedTo(Grid bindable)
         {
             base.OnAttachedTo(bindable);
 
-            if (!(bindable.BindingContext is IAlertable))
-            {
-                bindable.BindingContextChanged += Bindable_BindingContextChanged;
-            }
+            bindable.BindingContextChanged += Bindable_BindingContextChanged;
+            Attach(bindable);
         }
 
         private void Bindable_BindingContextChanged(object sender, System.EventArgs e)
@@ -50,6 +49,9 @@ namespace CarRadar.Behaviors
             if (!(bindable.BindingContext is IAlertable))
                 return;
 
+            if (_vm != null)
+                _vm.Alerts.CollectionChanged -= Alerts_CollectionChanged;
+
             _vm = bindable.BindingContext as IAlertable;
             _vm.Alerts.CollectionChanged += Alerts_CollectionChanged;
 
@@ -62,7 +64,7 @@ namespace CarRadar.Behaviors
 
             bindable.BindingContextChanged -= Bindable_BindingContextChanged;
 
-            if (!(bindable.BindingContext is IAlertable))
+            if (_vm == null)
                 return;
 
             _vm.Alerts.CollectionChanged -= Alerts_CollectionChanged;
