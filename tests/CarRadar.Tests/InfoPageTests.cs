@@ -1,6 +1,7 @@
 using System.Linq;
 using System.Threading.Tasks;
 using CarRadar.Controls;
+using CarRadar.ViewModels;
 using CarRadar.Views;
 using Xamarin.Forms;
 using Xunit;
@@ -67,6 +68,7 @@ namespace CarRadar.Tests
             using (booted)
             {
                 Assert.False(booted.Phone.Run(() => send.IsEnabled));
+                Assert.False(booted.Phone.Run(() => new InfoPageViewModel(null, null).SendFeedbackCommand.CanExecute(null)));
 
                 booted.Phone.Run(() => { ((IElementController)editor).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, true); return 0; });
                 Assert.Equal("", booted.Phone.Run(() => editor.Text));

@@ -79,11 +79,11 @@ namespace CarRadar.ViewModels
 
         /// <summary>
         /// Sending needs a note of at least two characters that differs from the placeholder text,
-        /// so "ok" passes and "a" does not. Note must not be null, or Length throws.
+        /// so "ok" passes and "a" does not. A null note counts as empty.
         /// </summary>
         private bool CanSendFeedback()
         {
-            if (ContactsInfo.Note.Length < 2 ||
+            if ((ContactsInfo.Note?.Length ?? 0) < 2 ||
                 ContactsInfo.Note == PlaceholderContent)
             {
                 return false;
