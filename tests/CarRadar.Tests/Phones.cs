@@ -73,7 +73,7 @@ namespace CarRadar.Tests
     {
         public readonly Phone Phone;
 
-        private Booted(Phone phone) => Phone = phone;
+        public Booted(Phone phone) => Phone = phone;
 
         public static async Task<Booted> Start(bool restart = false, bool fix = true)
         {

@@ -1,10 +1,12 @@
 using System.Linq;
 using System.Threading.Tasks;
+using CarRadar.Host;
 using CarRadar.Views;
 using Plugin.Permissions;
 using Plugin.Permissions.Abstractions;
 using Syncfusion.ListView.XForms;
 using TK.CustomMap;
+using Xamarin.Forms;
 using Xunit;
 
 namespace CarRadar.Tests
@@ -12,6 +14,10 @@ namespace CarRadar.Tests
     [Collection("App")]
     public class StartTests
     {
+        private readonly Backend _backend;
+
+        public StartTests(Backend backend) => _backend = backend;
+
         [Fact]
         public async Task AppShowsCarsAndVendorsInRangeAfterAskingForLocation()
         {
@@ -37,6 +43,33 @@ namespace CarRadar.Tests
                 Assert.Equal(5, booted.Phone.Run(() => booted.Vm.Pins.Count));
                 var center = booted.Phone.Run(() => booted.Vm.DistanceCircle.Center);
                 Assert.Equal((51.107, 17.038), (center.Latitude, center.Longitude));
+            }
+        }
+
+        [Fact]
+        public async Task OfflineStartIsAlertedAndTheNextVisitLoadsTheMap()
+        {
+            var mark = Backend.Mark();
+            await _backend.StopServer();
+            Booted booted;
+            try
+            {
+                booted = new Booted(Phone.Start(new Plugin.Geolocator.Abstractions.Position(51.107, 17.038)));
+                await Task.Delay(2000);
+            }
+            finally
+            {
+                await _backend.StartServer();
+            }
+            using (booted)
+            {
+                Assert.DoesNotContain("Unhandled exception", Backend.Printed(mark));
+                Assert.Empty(booted.Phone.Run(() => booted.Vm.Vendors));
+
+                booted.Tap(booted.Find<Button>("InfoButton"));
+                await booted.Until(() => booted.Navigation.CurrentPage is InfoPage);
+                await booted.Phone.Run(() => booted.Navigation.PopAsync());
+                await booted.Until(() => booted.Vm.Vendors.Count == 4 && booted.Vm.Pins.Count == 5);
             }
         }
     }

@@ -40,6 +40,7 @@ namespace CarRadar.ViewModels
         public IRadarSettingsService RadarSettingsService { get; }
         private Timer _timer;
         private bool _initialized;
+        private bool _isNavigatedFrom;
         private bool _isShowingSelectedCar;
         private bool _isLocationAllow;
         private bool _isBusy;
@@ -648,6 +649,7 @@ namespace CarRadar.ViewModels
         /// </summary>
         public override void OnNavigatedFrom(NavigationParameters parameters)
         {
+            _isNavigatedFrom = true;
             _timer?.Stop();
         }
 
@@ -658,6 +660,8 @@ namespace CarRadar.ViewModels
         /// </summary>
         public override async void OnNavigatedTo(NavigationParameters parameters)
         {
+            _isNavigatedFrom = false;
+
             if (_initialized || IsLoading)
             {
                 var position = await _locationService.GetPosition();
@@ -669,34 +673,44 @@ namespace CarRadar.ViewModels
             else
             {
                 IsConnected = CrossConnectivity.Current.IsConnected;
+                CrossConnectivity.Current.ConnectivityChanged -= OnConnectivityChanged;
                 CrossConnectivity.Current.ConnectivityChanged += OnConnectivityChanged;
 
-                if (await _locationService.IsAllowLoaction())
+                try
                 {
-                    IsLocationAllow = true;
-                    await SetupMapOnStart();
-                }
-                else
-                {
-                    // Permission is polled every 400 ms until it is granted and SetupMapOnStart
-                    // returns true. Any exception SetupMapOnStart rethrows leaves this loop, and
-                    // _initialized stays false.
-                    while (true)
+                    if (await _locationService.IsAllowLoaction())
                     {
-                        if (await _locationService.IsAllowLoaction() == false)
-                        {
-                            IsLocationAllow = false;
-                            await Task.Delay(400);
-                        }
-                        else
-                        {
-                            var setupedMap = await SetupMapOnStart();
-
-                            if (setupedMap)
-                                break;
-                        }
+                        IsLocationAllow = true;
+                        await SetupMapOnStart();
                     }
-                    IsLocationAllow = true;
+                    else
+                    {
+                        // Permission is polled every 400 ms until it is granted and SetupMapOnStart
+                        // returns true. Any exception SetupMapOnStart rethrows leaves this loop for the
+                        // catch below, and _initialized stays false.
+                        while (true)
+                        {
+                            if (await _locationService.IsAllowLoaction() == false)
+                            {
+                                IsLocationAllow = false;
+                                await Task.Delay(400);
+                            }
+                            else
+                            {
+                                var setupedMap = await SetupMapOnStart();
+
+                                if (setupedMap)
+                                    break;
+                            }
+                        }
+                        IsLocationAllow = true;
+                    }
+                }
+                catch (Exception)
+                {
+                    // SetupMapOnStart has reported the error; the next visit to the page tries again.
+                    Alerts.Add(Lang.ErrorCommon_Toast);
+                    return;
                 }
 
                 // This is set only after setup has succeeded. Until then, every navigation back to
@@ -830,6 +844,7 @@ namespace CarRadar.ViewModels
         /// </summary>
         private void SetupMapTimer()
         {
+            _timer?.Stop();
             _timer = new Timer(10000)
             {
                 AutoReset = true, Interval = 10000
@@ -957,7 +972,8 @@ namespace CarRadar.ViewModels
         /// <summary>
         /// Runs on a timer thread. The timer is disabled before the work is posted to the main
         /// thread, so a slow tick can never overlap the next one. The finally block turns it back
-        /// on, and that also happens on the early return when location is denied.
+        /// on, and that also happens on the early return when location is denied, unless the page
+        /// was left meanwhile.
         /// </summary>
         private void Timer_Elapsed(object sender, ElapsedEventArgs e)
         {
@@ -1007,7 +1023,7 @@ namespace CarRadar.ViewModels
                 }
                 finally
                 {
-                    _timer.Enabled = true;
+                    _timer.Enabled = !_isNavigatedFrom;
                 }
             });
         }
