@@ -36,7 +36,7 @@ namespace CarRadar.Services
             {
                 try
                 {
-                    LastKnownPosition = await _provider.GetLastKnownLocationAsync();
+                    LastKnownPosition = await _provider.GetLastKnownLocationAsync() ?? LastKnownPosition;
                     try
                     {
                         // The short timeout keeps the caller responsive; a timeout throws and
