@@ -47,7 +47,7 @@ namespace CarRadar.Tests
         }
 
         [Fact]
-        public async Task OfflineStartIsAlertedAndTheNextVisitLoadsTheMap()
+        public async Task OfflineStartDoesNotCrashAndTheNextVisitLoadsTheMap()
         {
             var mark = Backend.Mark();
             await _backend.StopServer();
