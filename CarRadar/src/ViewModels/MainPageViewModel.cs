@@ -230,7 +230,7 @@ namespace CarRadar.ViewModels
                 model = _carSelected.CarRentCompany.Name;
             }
 
-            var viewmodel = new CarPopupViewModel()
+            return new CarPopupViewModel()
             {
                 ModelName = model,
                 RangeKm = range,
@@ -238,8 +238,6 @@ namespace CarRadar.ViewModels
                 FulePercetage = _carSelected.CarType?.Fuel ?? 0,
                 Address = address
             };
-
-            return viewmodel;
         }
 
         public MapSpan MapSpan
@@ -531,7 +529,7 @@ namespace CarRadar.ViewModels
             };
             // Any property change on the circle writes its radius back to the settings. The long
             // cast drops fractional metres, so 750.9 is stored as 750.
-            DistanceCircle.PropertyChanged += _distanceCircle_PropertyChanged;
+            DistanceCircle.PropertyChanged += DistanceCircle_PropertyChanged;
             Circles.Add(DistanceCircle);
 
 
@@ -548,7 +546,7 @@ namespace CarRadar.ViewModels
             ShowInfoCommand = new DelegateCommand(async () => { await navigationService.NavigateAsync("InfoPage"); });
         }
 
-        private void _distanceCircle_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        private void DistanceCircle_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             RadarSettingsService.Distance = (long) DistanceCircle.Radius;
         }
@@ -873,16 +871,16 @@ namespace CarRadar.ViewModels
                 response.Cars.ForEach(Cars.Add);
                 // Rysowanie pinów
 
-                var pinsTorRemove = Pins.Where(p => response.Cars.Any(r => r.Coordinate.Latitude == p.Position.Latitude && r.Coordinate.Longitude == p.Position.Longitude))
+                var pinsToKeep = Pins.Where(p => response.Cars.Any(r => r.Coordinate.Latitude == p.Position.Latitude && r.Coordinate.Longitude == p.Position.Longitude))
                     .ToList();
 
                 foreach (var car in response.Cars)
                 {
-                    if (!pinsTorRemove.Any(p => car.Coordinate.Latitude == p.Position.Latitude && car.Coordinate.Longitude == p.Position.Longitude))
+                    if (!pinsToKeep.Any(p => car.Coordinate.Latitude == p.Position.Latitude && car.Coordinate.Longitude == p.Position.Longitude))
                     {
                         // If two cars share the same coordinates, a pin is added only when no
                         // existing pin is already at that spot.
-                        var vendorId = GetImageFileName(car.CarRentCompany.Id);
+                        var imageFileName = GetImageFileName(car.CarRentCompany.Id);
 
                         var pin = new TKCustomMapPin()
                         {
@@ -891,7 +889,7 @@ namespace CarRadar.ViewModels
                             ID = car.CarType.PlatesNumber,
                             IsCalloutClickable = false,
                             ShowCallout = false,
-                            Image = ImageSource.FromFile(vendorId)
+                            Image = ImageSource.FromFile(imageFileName)
                         };
 
                         Pins.Add(pin);
