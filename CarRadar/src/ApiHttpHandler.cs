@@ -25,7 +25,7 @@ namespace CarRadar
 			var bytes = guid.ToByteArray();
 			for (int i = 0; i < bytes.Length; i++)
 				if (bytes[i] % 2 == 0)
-					bytes[i] = (byte)((int)bytes[i] - 1);
+					bytes[i] = (byte)(bytes[i] - 1);
 
 			return new Guid(bytes).ToString();
 		}
